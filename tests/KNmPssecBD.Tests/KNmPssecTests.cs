@@ -222,6 +222,8 @@ namespace KNmPssecBD.Tests
             KNmPssec knm = servidor.Logueado("");
             servidor.Reiniciar();
             Assert.Equal("Usuario requerido", Assert.Throws<COMException>(() => knm.AS_GetProviderNames()).Message);
+            servidor.Dispose();
+            Assert.Throws<COMException>(() => knm.AS_GetProviderNames());
         }
     }
 }

@@ -304,13 +304,13 @@ namespace KNmPssecBD
             {
                 p_data_out = 0;
                 p_txtError = p_ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException p_ex)
             {
                 p_data_out = 0;
                 p_txtError = p_ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception p_ex)
             {
