@@ -13,7 +13,7 @@ namespace KNmPssecBD
     public interface IKNmPssec
     {
         //Informacion del AppServer
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string p_servidor, string p_puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -39,15 +39,15 @@ namespace KNmPssecBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         public KNmPssec()
         { }
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -549,11 +549,11 @@ namespace KNmPssecBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string p_servidor, string p_puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_servidor = p_servidor;
+            g_puerto = p_puerto;
+            com = new ServiceWrapper<IAppServerService>(p_servidor, p_puerto).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e) { }

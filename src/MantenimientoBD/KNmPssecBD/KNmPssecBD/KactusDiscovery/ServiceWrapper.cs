@@ -7,10 +7,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string p_host, string p_puerto)
+        public ServiceWrapper(string p_servidor, string p_puerto)
         {
             ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + p_host + ":" + p_puerto + "/"));
+                new EndpointAddress("net.tcp://" + p_servidor + ":" + p_puerto + "/"));
             Channel = fabrica.CreateChannel();
         }
     }
