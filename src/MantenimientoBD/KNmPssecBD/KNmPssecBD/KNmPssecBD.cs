@@ -290,9 +290,8 @@ namespace KNmPssecBD
             try
             {
                 g_data_in = p_data_in;
-                object[] regin = (object[])p_data_in;
                 object[] regout;
-                int result = com.ProgramLogin(regin, out regout, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out regout, out p_txtError);
                 p_data_out = regout;
                 return result;
             }
@@ -408,9 +407,8 @@ namespace KNmPssecBD
         {
             try
             {
-                object[] arrTemporal = (object[])pArrPrograma;
                 object[] arrTemporalSalida;
-                com.BuscarPathProgramaArreglo(arrTemporal, pStParams, pStTipUsua, pStCodUsua, out arrTemporalSalida);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrTemporalSalida);
                 pDataOUT = arrTemporalSalida;
             }
             catch (FaultException p_ex)
@@ -435,9 +433,7 @@ namespace KNmPssecBD
         {
             try
             {
-                object[] arrTemporal = (object[])pDataIN;
-                int resultado = com.GenerarRMT(arrTemporal);
-                return resultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException p_ex)
             {
@@ -462,8 +458,7 @@ namespace KNmPssecBD
 
             try
             {
-                object[] arrTemporal = (object[])pDataIN;
-                com.AsignaEmpresa(arrTemporal);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException p_ex)
             {
@@ -487,9 +482,8 @@ namespace KNmPssecBD
         {
             try
             {
-                object[] arrTemporal = (object[])pDataIN;
                 object[] arrTemporalSalida;
-                int resultado = com.EjecutarSQL(arrTemporal, out arrTemporalSalida, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out arrTemporalSalida, out pStError);
                 pDataOUT = arrTemporalSalida;
                 return resultado;
             }
@@ -500,18 +494,16 @@ namespace KNmPssecBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] arrTemporal = (object[])pDataIN;
                 object[] arrTemporalSalida;
-                int resultado = com.EjecutarSQL(arrTemporal, out arrTemporalSalida, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out arrTemporalSalida, out pStError);
                 pDataOUT = arrTemporalSalida;
                 return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] arrTemporal = (object[])pDataIN;
                 object[] arrTemporalSalida;
-                int resultado = com.EjecutarSQL(arrTemporal, out arrTemporalSalida, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out arrTemporalSalida, out pStError);
                 pDataOUT = arrTemporalSalida;
                 return resultado;
             }
@@ -525,9 +517,8 @@ namespace KNmPssecBD
         {
             try
             {
-                object[] arrTemporal = (object[])pDataIn;
                 object[] arrTemporalSalida;
-                int resultado = com.DiviPol(arrTemporal, out arrTemporalSalida, out pStError);
+                int resultado = com.DiviPol((object[])pDataIn, out arrTemporalSalida, out pStError);
                 pDataOut = arrTemporalSalida;
                 return resultado;
             }
