@@ -109,7 +109,7 @@ namespace KNmPssecBD
                 Params = "";
             }
             object[] registro;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 registro = (object[])Params;
             }
